@@ -30,7 +30,8 @@ public static class Program
 
     private static byte[] GetData(string dataFilePath)
     {
-        var stringData = new StreamReader(dataFilePath).ReadToEnd();
+        using var reader = new StreamReader(dataFilePath);
+        var stringData = reader.ReadToEnd();
         return Encoding.UTF8.GetBytes(stringData);
     }
 }
@@ -48,7 +49,7 @@ internal static class Cryptor
         var tag = new byte[TagSize];
         var encryptedData = SymmetricEncrypt(data, sessionKey, nonce, ref tag);
 
-        var rsa = new RSACryptoServiceProvider();
+        using var rsa = new RSACryptoServiceProvider();
         rsa.ImportFromPem(publicKey);
         // Passing true selects OAEP padding.
         var encryptedKey = rsa.Encrypt(sessionKey, true);
@@ -64,7 +65,7 @@ internal static class Cryptor
 
     private static byte[] SymmetricEncrypt(byte[] data, byte[] sessionKey, byte[] nonce, ref byte[] tag)
     {
-        var aesGcm = new AesGcm(sessionKey, TagSize);
+        using var aesGcm = new AesGcm(sessionKey, TagSize);
         var encryptedData = new byte[data.Length];
         // GCM keeps the length, so the ciphertext is as long as the data; the tag is written into
         // tag, and no associated data is bound.
